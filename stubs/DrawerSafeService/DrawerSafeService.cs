@@ -7,6 +7,7 @@ namespace Calvivel.Store.DrawerSafeService
     using System;
     using System.Collections.Generic;
     using System.ServiceModel;
+    using System.ServiceModel.Description;
     using System.Threading;
 
     using Calvivel.Store.DeviceManager.POSInterface.PosApiInterface;
@@ -32,6 +33,10 @@ namespace Calvivel.Store.DrawerSafeService
 
         private string lane;
 
+        private readonly ChannelFactory<IPosApiCallback> callbackFactory = new ChannelFactory<IPosApiCallback>(new NetTcpBinding(), "net.tcp://localhost:15102/CallBack");
+
+        private IPosApiCallback callback;
+
         #endregion
 
         #region Properties
@@ -51,6 +56,9 @@ namespace Calvivel.Store.DrawerSafeService
         public static ServiceHost Host(DrawerSafeService service)
         {
             var host = new ServiceHost(service);
+            // Mono's net.tcp listener can lose a client that connects while an earlier session is
+            // closing; taking one session at a time keeps them apart.
+            host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 1 });
             host.AddServiceEndpoint(typeof(IPosApiInterface), new NetTcpBinding(), "net.tcp://localhost:15101/PosApiInterface");
             return host;
         }
@@ -301,31 +309,41 @@ namespace Calvivel.Store.DrawerSafeService
         }
 
         /// <summary>
-        /// Sends one notification to the client's callback host. A client that is not listening
-        /// is logged and does not change the operation's answer.
+        /// Sends one notification to the client's callback host, on one channel kept open while it
+        /// works and opened afresh once when it fails. A client that is not listening is logged and
+        /// does not change the operation's answer.
         /// </summary>
-        private static void Notify(POSNotificationType type, string message, decimal amount)
+        private void Notify(POSNotificationType type, string message, decimal amount)
         {
-            var factory = new ChannelFactory<IPosApiCallback>(new NetTcpBinding(), "net.tcp://localhost:15102/CallBack");
-            try
+            for (int attempt = 0; attempt < 2; attempt++)
             {
-                IPosApiCallback callback = factory.CreateChannel();
-                if (type == POSNotificationType.DrawerCountEvent)
+                try
                 {
-                    callback.DrawerCountEvent(message, amount);
-                }
-                else
-                {
-                    callback.SafeCountEvent(message, amount);
-                }
+                    callback = callback ?? callbackFactory.CreateChannel();
+                    if (type == POSNotificationType.DrawerCountEvent)
+                    {
+                        callback.DrawerCountEvent(message, amount);
+                    }
+                    else
+                    {
+                        callback.SafeCountEvent(message, amount);
+                    }
 
-                ((ICommunicationObject)callback).Close();
-                factory.Close();
-            }
-            catch (Exception ex)
-            {
-                Log("notification " + type + " not sent: " + ex.Message);
-                factory.Abort();
+                    return;
+                }
+                catch (Exception ex)
+                {
+                    if (callback != null)
+                    {
+                        ((ICommunicationObject)callback).Abort();
+                        callback = null;
+                    }
+
+                    if (attempt == 1)
+                    {
+                        Log("notification " + type + " not sent: " + ex.Message);
+                    }
+                }
             }
         }
 

@@ -14,7 +14,8 @@ namespace Calvivel.Store.PosApi.Tests
     using Xunit;
 
     /// <summary>
-    /// Drives PosApiManager against the stand-in service, hosted afresh for each test.
+    /// Drives PosApiManager against the stand-in service, hosted once for every test, so each test
+    /// reads the totals before it changes them.
     /// </summary>
     public sealed class PosApiManagerTests : IDisposable
     {
@@ -25,11 +26,9 @@ namespace Calvivel.Store.PosApi.Tests
         /// </summary>
         private static readonly PosApiManager Events = StartEvents();
 
+        private static readonly DrawerSafeService Service = StartService();
+
         private static readonly DateTime Now = DateTime.Now;
-
-        private readonly DrawerSafeService service = new DrawerSafeService();
-
-        private readonly ServiceHost host;
 
         private readonly PosApiManager api = new PosApiManager();
 
@@ -41,8 +40,6 @@ namespace Calvivel.Store.PosApi.Tests
 
         public PosApiManagerTests()
         {
-            host = DrawerSafeService.Host(service);
-            host.Open();
             Events.CallbackEvents += Record;
         }
 
@@ -50,7 +47,6 @@ namespace Calvivel.Store.PosApi.Tests
         {
             Events.CallbackEvents -= Record;
             api.Dispose();
-            host.Abort();
         }
 
         #endregion
@@ -68,46 +64,49 @@ namespace Calvivel.Store.PosApi.Tests
         public void SaleAddsToTheDrawer()
         {
             api.LogOn("c1");
+            decimal before = DrawerTotal();
             Assert.Equal(ReturnCode.Success, api.Sale("T1", "c1", 12.50M, 20M, "cash", Now));
-            Assert.Equal(12.50M, DrawerTotal());
+            Assert.Equal(before + 12.50M, DrawerTotal());
         }
 
         [Fact]
         public void NoSalesLeaveTheDrawerTotal()
         {
             api.LogOn("c1");
+            decimal before = DrawerTotal();
             Assert.Equal(ReturnCode.Success, api.NoSale("T1", "c1", "check"));
             Assert.Equal(ReturnCode.Success, api.NoSaleAutoCalculateValue("T2", "c1", "check"));
-            Assert.Equal(0M, DrawerTotal());
+            Assert.Equal(before, DrawerTotal());
         }
 
         [Fact]
         public void NonSalePaysIn()
         {
             api.LogOn("c1");
+            decimal before = DrawerTotal();
             Assert.Equal(ReturnCode.Success, api.NonSale("T1", "c1", SaleType.PaidIn, "float", 50M, Now));
-            Assert.Equal(50M, DrawerTotal());
+            Assert.Equal(before + 50M, DrawerTotal());
         }
 
         [Fact]
         public void PaidOutTakesFromTheDrawer()
         {
             api.LogOn("c1");
-            api.NonSale("T1", "c1", SaleType.PaidIn, "float", 50M, Now);
+            decimal before = DrawerTotal();
             Assert.Equal(ReturnCode.Success, api.PaidOut("T2", "c1", 8M, 8M, false, "window cleaner", Now));
-            Assert.Equal(42M, DrawerTotal());
+            Assert.Equal(before - 8M, DrawerTotal());
         }
 
         [Fact]
         public void ReportsDrawerAndBagTotals()
         {
             api.LogOn("c1");
-            api.NonSale("T1", "c1", SaleType.PaidIn, "float", 50M, Now);
-            api.NonSale("T2", "c1", SaleType.Lift, "lift", 30M, Now);
-            decimal bagTotal;
-            Assert.Equal(ReturnCode.Success, api.GetCurrentBagTotal(out bagTotal));
-            Assert.Equal(30M, bagTotal);
-            Assert.Equal(20M, DrawerTotal());
+            decimal drawerBefore = DrawerTotal(), bagBefore, bagAfter;
+            api.GetCurrentBagTotal(out bagBefore);
+            api.NonSale("T1", "c1", SaleType.Lift, "lift", 30M, Now);
+            Assert.Equal(ReturnCode.Success, api.GetCurrentBagTotal(out bagAfter));
+            Assert.Equal(bagBefore + 30M, bagAfter);
+            Assert.Equal(drawerBefore - 30M, DrawerTotal());
         }
 
         [Fact]
@@ -122,11 +121,12 @@ namespace Calvivel.Store.PosApi.Tests
         public void ValidatesCountsAndSealsNotes()
         {
             api.LogOn("c1");
+            long before, quantity;
+            api.SafeNoteQuantity("c1", out before);
             Assert.Equal(ReturnCode.Success, api.SafeValidateNote("c1"));
             Assert.Equal(ReturnCode.Success, api.SafeValidateNote("c1"));
-            long quantity;
             Assert.Equal(ReturnCode.Success, api.SafeNoteQuantity("c1", out quantity));
-            Assert.Equal(2L, quantity);
+            Assert.Equal(before + 2L, quantity);
             Assert.Equal(ReturnCode.Success, api.SafeSealBag("c1"));
             api.SafeNoteQuantity("c1", out quantity);
             Assert.Equal(0L, quantity);
@@ -143,8 +143,9 @@ namespace Calvivel.Store.PosApi.Tests
         public void RelaysDeviceNotifications()
         {
             api.LogOn("c1");
+            decimal before = DrawerTotal();
             api.Sale("T1", "c1", 12.50M, 20M, "cash", Now);
-            Assert.Equal(Tuple.Create(POSNotificationType.DrawerCountEvent, "Drawer total", (decimal?)12.50M), Assert.Single(notifications));
+            Assert.Equal(Tuple.Create(POSNotificationType.DrawerCountEvent, "Drawer total", (decimal?)(before + 12.50M)), Assert.Single(notifications));
         }
 
         #endregion
@@ -155,15 +156,16 @@ namespace Calvivel.Store.PosApi.Tests
         public void TransactionsOpenTheDrawerFromSettingsAndPaidOutFromItsCaller()
         {
             api.LogOn("c1");
+            int before = Service.DrawerOpenings;
             api.Sale("T1", "c1", 10M, 10M, "cash", Now);
             api.NoSale("T2", "c1", "check");
             api.NoSaleAutoCalculateValue("T3", "c1", "check");
             api.NonSale("T4", "c1", SaleType.PaidIn, "float", 5M, Now);
-            Assert.Equal(4, service.DrawerOpenings);
+            Assert.Equal(before + 4, Service.DrawerOpenings);
             api.PaidOut("T5", "c1", 1M, 1M, false, "stamps", Now);
-            Assert.Equal(4, service.DrawerOpenings);
+            Assert.Equal(before + 4, Service.DrawerOpenings);
             api.PaidOut("T6", "c1", 1M, 1M, true, "stamps", Now);
-            Assert.Equal(5, service.DrawerOpenings);
+            Assert.Equal(before + 5, Service.DrawerOpenings);
         }
 
         [Fact]
@@ -187,6 +189,13 @@ namespace Calvivel.Store.PosApi.Tests
         #endregion
 
         #region Methods
+
+        private static DrawerSafeService StartService()
+        {
+            var service = new DrawerSafeService();
+            DrawerSafeService.Host(service).Open();
+            return service;
+        }
 
         private static PosApiManager StartEvents()
         {
