@@ -215,8 +215,7 @@ namespace Calvivel.Store.PosApi
         /// <returns></returns>
         public ReturnCode SetTime()
         {
-            // This always throws, even though the contract declares a SetTime operation.
-            throw new NotImplementedException("SetTime is not yet implemented in this API");
+            return CallMethod(() => PosApiInterface.SetTime());
         }
 
         /// <summary>

@@ -61,6 +61,12 @@ namespace Calvivel.Store.PosApi.Tests
         }
 
         [Fact]
+        public void SetsTheDevicesTime()
+        {
+            Assert.Equal(ReturnCode.Success, api.SetTime());
+        }
+
+        [Fact]
         public void SaleAddsToTheDrawer()
         {
             api.LogOn("c1");
