@@ -33,7 +33,7 @@ namespace Calvivel.Store.DrawerSafeService
 
         private string lane;
 
-        private readonly ChannelFactory<IPosApiCallback> callbackFactory = new ChannelFactory<IPosApiCallback>(new NetTcpBinding(), "net.tcp://localhost:15102/CallBack");
+        private ChannelFactory<IPosApiCallback> callbackFactory;
 
         private IPosApiCallback callback;
 
@@ -319,7 +319,12 @@ namespace Calvivel.Store.DrawerSafeService
             {
                 try
                 {
-                    callback = callback ?? callbackFactory.CreateChannel();
+                    if (callback == null)
+                    {
+                        callbackFactory = new ChannelFactory<IPosApiCallback>(new NetTcpBinding(), "net.tcp://localhost:15102/CallBack");
+                        callback = callbackFactory.CreateChannel();
+                    }
+
                     if (type == POSNotificationType.DrawerCountEvent)
                     {
                         callback.DrawerCountEvent(message, amount);
@@ -333,12 +338,8 @@ namespace Calvivel.Store.DrawerSafeService
                 }
                 catch (Exception ex)
                 {
-                    if (callback != null)
-                    {
-                        ((ICommunicationObject)callback).Abort();
-                        callback = null;
-                    }
-
+                    callbackFactory.Abort();
+                    callback = null;
                     if (attempt == 1)
                     {
                         Log("notification " + type + " not sent: " + ex.Message);
