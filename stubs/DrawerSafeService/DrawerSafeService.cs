@@ -92,7 +92,7 @@ namespace Calvivel.Store.DrawerSafeService
         public ReturnCode LogOff(string cashierId)
         {
             Log("LogOff " + cashierId);
-            return loggedOn.Remove(cashierId ?? string.Empty) ? ReturnCode.Success : ReturnCode.InvalidParameter;
+            return loggedOn.Remove(cashierId) ? ReturnCode.Success : ReturnCode.InvalidParameter;
         }
 
         public ReturnCode SetTime()
@@ -290,7 +290,7 @@ namespace Calvivel.Store.DrawerSafeService
 
         private bool IsLoggedOn(string cashierId)
         {
-            return cashierId != null && loggedOn.Contains(cashierId);
+            return loggedOn.Contains(cashierId);
         }
 
         private void ChangeDrawer(decimal amount)
