@@ -115,7 +115,7 @@ namespace Calvivel.Store.PosApi
                 }
             }
 
-            ((ICommunicationObject)PosApiInterface).Close();
+            CloseChannel();
             // The channel is closed whatever the outcome. If the call failed, this is still
             // DrawerUnavailable.
             return returnCode;
@@ -165,12 +165,14 @@ namespace Calvivel.Store.PosApi
         private void OpenChannel()
         {
             var address = new EndpointAddress("net.tcp://localhost:15101/PosApiInterface");
-            PosApiInterface = ChannelFactory.CreateChannel(address);
-            ((ICommunicationObject)PosApiInterface).Faulted += PosApiFaulted;
-            ((ICommunicationObject)PosApiInterface).Opened += PosApiOpened;
 
             try
             {
+                // Under Mono CreateChannel already connects, so it fails too when the service is
+                // not running, and PosApiInterface keeps the previous channel, or none.
+                PosApiInterface = ChannelFactory.CreateChannel(address);
+                ((ICommunicationObject)PosApiInterface).Faulted += PosApiFaulted;
+                ((ICommunicationObject)PosApiInterface).Opened += PosApiOpened;
                 ((ICommunicationObject)PosApiInterface).Open();
             }
             catch (Exception ex)
@@ -178,6 +180,23 @@ namespace Calvivel.Store.PosApi
                 // A failed open is only logged, and the next call on the channel is what surfaces
                 // the error.
                 Console.WriteLine("Connection failed: " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// A faulted channel is aborted, because Close would throw, and a missing one is skipped, so
+        /// a failed call still returns its return code.
+        /// </summary>
+        private void CloseChannel()
+        {
+            var channel = (ICommunicationObject)PosApiInterface;
+            if (channel?.State == CommunicationState.Faulted)
+            {
+                channel.Abort();
+            }
+            else
+            {
+                channel?.Close();
             }
         }
         #endregion
@@ -265,7 +284,7 @@ namespace Calvivel.Store.PosApi
                 }
             }
 
-            ((ICommunicationObject)PosApiInterface).Close();
+            CloseChannel();
             // After three failures the result is DrawerUnavailable with a total of 0, so a caller
             // cannot tell a failure apart from an empty drawer by the value alone.
             return returnCode;
@@ -307,7 +326,7 @@ namespace Calvivel.Store.PosApi
                 }
             }
 
-            ((ICommunicationObject)PosApiInterface).Close();
+            CloseChannel();
             return returnCode;
         }
 
@@ -460,7 +479,7 @@ namespace Calvivel.Store.PosApi
                 }
             }
 
-            ((ICommunicationObject)PosApiInterface).Close();
+            CloseChannel();
             return returnCode;
         }
 

@@ -14,7 +14,7 @@ namespace Calvivel.Store.PosApi.Tests
     using Xunit;
 
     /// <summary>
-    /// Drives PosApiManager against the stand-in service, hosted once for every test, so each test
+    /// Drives PosApiManager against the stand-in service, one instance for every test, so each test
     /// reads the totals before it changes them.
     /// </summary>
     public sealed class PosApiManagerTests : IDisposable
@@ -26,7 +26,9 @@ namespace Calvivel.Store.PosApi.Tests
         /// </summary>
         private static readonly PosApiManager Events = StartEvents();
 
-        private static readonly DrawerSafeService Service = StartService();
+        private static readonly DrawerSafeService Service = new DrawerSafeService();
+
+        private static ServiceHost serviceHost = StartService();
 
         private static readonly DateTime Now = DateTime.Now;
 
@@ -192,15 +194,31 @@ namespace Calvivel.Store.PosApi.Tests
             factory.Close();
         }
 
+        [Fact]
+        public void CallsReturnDrawerUnavailableWhileTheServiceIsDown()
+        {
+            decimal total;
+            serviceHost.Close();
+            try
+            {
+                Assert.Equal(ReturnCode.DrawerUnavailable, api.LogOn("c1"));
+                Assert.Equal(ReturnCode.DrawerUnavailable, api.GetCurrentTotal(out total));
+            }
+            finally
+            {
+                serviceHost = StartService();
+            }
+        }
+
         #endregion
 
         #region Methods
 
-        private static DrawerSafeService StartService()
+        private static ServiceHost StartService()
         {
-            var service = new DrawerSafeService();
-            DrawerSafeService.Host(service).Open();
-            return service;
+            ServiceHost host = DrawerSafeService.Host(Service);
+            host.Open();
+            return host;
         }
 
         private static PosApiManager StartEvents()
