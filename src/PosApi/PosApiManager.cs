@@ -68,6 +68,8 @@ namespace Calvivel.Store.PosApi
 
         private bool OpenDrawerForTransactions { get; set; }
 
+        private ServiceHost CallbackHost { get; set; }
+
         /// <summary>
         /// This is static, so every manager in the process shares the most recently created
         /// callback instance.
@@ -519,6 +521,7 @@ namespace Calvivel.Store.PosApi
                 // An open failure, for example because the port is already in use, is written to
                 // the console, and events are then never delivered.
                 host.Open();
+                CallbackHost = host;
             }
             catch (Exception ex)
             {
@@ -568,8 +571,8 @@ namespace Calvivel.Store.PosApi
         private bool disposedValue;
 
         /// <summary>
-        /// Only the channel factory is closed, and repeat calls do nothing. The callback host
-        /// opened by InitialiseEvents is not closed here.
+        /// The channel factory and the callback host opened by InitialiseEvents are closed, and
+        /// repeat calls do nothing.
         /// </summary>
         public void Dispose(bool disposing)
         {
@@ -578,6 +581,7 @@ namespace Calvivel.Store.PosApi
                 if (disposing)
                 {
                     ChannelFactory.Close();
+                    CallbackHost?.Close();
                 }
 
                 disposedValue = true;
